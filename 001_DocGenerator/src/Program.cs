@@ -11,9 +11,16 @@ namespace DocGenerator
 {
     internal class Program
     {
+        /// <summary>
+        /// Holds the comments extracted for one method: its description, parameters and return
+        /// value.
+        /// </summary>
         internal class CommentBlock
         {
             public string MethodComment { get; set; } = string.Empty;
+            /// <summary>
+            /// Maps each parameter name to its comment.
+            /// </summary>
             public Dictionary<string, string> ParametersComment { get; set; } = new Dictionary<string, string>();
             public string ReturnComment { get; set; } = string.Empty;
         }
