@@ -25,6 +25,9 @@ namespace DocGenerator
             public string ReturnComment { get; set; } = string.Empty;
         }
 
+        //本次运行已写过的md文件, 重载方法追加到同一文件
+        static HashSet<string> writtenFiles = new HashSet<string>();
+
         /// <summary>
         /// Wraps the doc-comment lines in one root element so several top-level tags parse as a
         /// single XML document; any malformed comment makes LoadXml throw and the method returns an
@@ -125,7 +128,8 @@ namespace DocGenerator
                     var commentBlock = ParseComment(comment);
 
                     //创建md文件
-                    StreamWriter writer = File.CreateText(Path.Combine(className,methodName + ".md"));
+                    string mdPath = Path.Combine(className,methodName + ".md");
+                    StreamWriter writer = writtenFiles.Add(mdPath) ? File.CreateText(mdPath) : File.AppendText(mdPath);
 
                     try
                     {
@@ -138,7 +142,7 @@ namespace DocGenerator
                         writer.WriteLine("```CSharp");
                         // Only the text before the first newline is kept, so a signature split
                         // over several lines appears cut off in the code block.
-                        writer.WriteLine(method.ToString().Split("\n")[0]);
+                        writer.WriteLine(method.WithAttributeLists(default).ToString().Split("\n")[0]);
                         writer.WriteLine("```");
                         writer.WriteLine();
 
@@ -211,7 +215,7 @@ namespace DocGenerator
             //目前只处理类
 
             IEnumerable<ClassDeclarationSyntax> classDeclarations = root.Members
-                .OfType<NamespaceDeclarationSyntax>()
+                .OfType<BaseNamespaceDeclarationSyntax>()
                 .SelectMany(namespaceDeclaration => namespaceDeclaration.Members)
                 .OfType<ClassDeclarationSyntax>();
 

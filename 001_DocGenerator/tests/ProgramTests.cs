@@ -65,6 +65,23 @@ namespace DocGenerator.Tests
         }
 
         [Fact]
+        public void FileScopedNamespaceOverloadsAndAttributedMethodsAreAllDocumented()
+        {
+            var (dir, _) = Run(@"namespace Demo;
+
+class Calc
+{
+    public int Add(int a) { return a; }
+
+    [Obsolete]
+    public double Add(double a) { return a; }
+}");
+            string add = File.ReadAllText(Path.Combine(dir, "Calc", "Add.md"));
+            Assert.Contains("```CSharp\npublic int Add(int a) { return a; }\n```", add);
+            Assert.Contains("```CSharp\npublic double Add(double a) { return a; }\n```", add);
+        }
+
+        [Fact]
         public void NoArgumentPrintsUsageAndWritesNothing()
         {
             var (dir, output) = Run(null);
